@@ -1,0 +1,71 @@
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Media;
+
+namespace DalraVia.Controls
+{
+    public partial class SkeletonImage : ContentView
+    {
+        public static readonly BindableProperty SourceProperty =
+            BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(SkeletonImage),
+                propertyChanged: OnSourceChanged);
+
+        public ImageSource Source
+        {
+            get => (ImageSource)GetValue(SourceProperty);
+            set => SetValue(SourceProperty, value);
+        }
+
+        public SkeletonImage()
+        {
+            InitializeComponent();
+            StartShimmerAnimation();
+        }
+
+        private async void StartShimmerAnimation()
+        {
+            while (true)
+            {
+                // A zero-duration move snaps the shimmer back off the left edge before each sweep.
+                // Width is read again on every pass, so the sweep follows the control's current
+                // size.
+                await ShimmerEffect.TranslateTo(-this.Width, 0, 0);
+                await ShimmerEffect.TranslateTo(this.Width, 0, 1200, Easing.Linear);
+            }
+        }
+
+        private static async void OnSourceChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            // A null or non-ImageSource value leaves the current visibility untouched.
+            if (bindable is SkeletonImage control && newValue is ImageSource newSource)
+            {
+                // Each new source starts hidden behind the placeholder.
+                control.SkeletonContainer.IsVisible = true;
+                control.ActualImage.IsVisible = false;
+
+                var imageLoaded = false;
+
+                control.ActualImage.Source = newSource;
+
+                control.ActualImage.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(Image.IsLoading) && !control.ActualImage.IsLoading)
+                    {
+                        imageLoaded = true;
+                        control.SkeletonContainer.IsVisible = false;
+                        control.ActualImage.IsVisible = true;
+                    }
+                };
+
+                // After 1.2 s the image is shown even if IsLoading never reported false.
+                await Task.Delay(1200);
+
+                if (!imageLoaded)
+                {
+                    control.SkeletonContainer.IsVisible = false;
+                    control.ActualImage.IsVisible = true;
+                }
+            }
+        }
+    }
+}
