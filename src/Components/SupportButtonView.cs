@@ -22,8 +22,6 @@ namespace DalraVia.Components
 	using global::UraniumUI;
 	using global::UraniumUI.Material.Controls;
 	using global::System.Runtime.InteropServices.JavaScript;
-	using global::CommunityToolkit.Maui;
-	using global::CommunityToolkit.Maui.Extensions;
 	using global::Microsoft.Extensions.DependencyInjection;
 	using global::Microsoft.Maui.Layouts;
 	using global::Microsoft.Maui.Media;

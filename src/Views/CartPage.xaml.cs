@@ -163,7 +163,7 @@ namespace DalraVia.Views
 
         private void GoToProductDetail(ProductModel product)
         {
-            Navigation.PushAsync(new ProductDetailPage(product, onQuantityChanged: newQuantity =>
+            Navigation.PushAsync(new ProductDetailPage(product, newQuantity =>
             {
                 // If the product is no longer in the cart, the change is ignored.
                 var cart = _cartItems.FirstOrDefault(x => x.ProductId == product.Id);

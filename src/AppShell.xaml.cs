@@ -1,0 +1,9 @@
+namespace DalraVia;
+
+public partial class AppShell : Shell
+{
+    public AppShell()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,216 @@
+// Stand-in for the phone's MAUI platform: starts the app through MauiProgram.CreateMauiApp(), opens
+// its window, gives each element a plain handler, creates the current tab's page as a platform
+// would, answers alerts, and carries out the typed taps; after each command it waits for the app
+// to settle and draws the screen as text.
+using System.Diagnostics;
+using System.Reflection;
+using DalraVia;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
+using Microsoft.Maui.Controls.Internals;
+using Microsoft.Maui.Dispatching;
+
+namespace Phone;
+
+public sealed class PhoneHost : IDisposable
+{
+    private static readonly MethodInfo SendTapped =
+        typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)!;
+
+    private readonly TextReader _input;
+    private readonly TextWriter _output;
+    private readonly ActivityListener _http;
+    private int _requestsInFlight;
+    private Screen _screen = new([]);
+    private MauiContext _context = null!;
+    private Shell _shell = null!;
+
+    public UiThread Ui { get; } = new();
+
+    /// <summary>Each HTTP request the app sent, as "METHOD /path", in the order their answers came.</summary>
+    public List<string> Requests { get; } = new();
+
+    /// <param name="userToken">What the sign-in left in secure storage; null when nobody signed in.</param>
+    public PhoneHost(string? userToken, TextReader input, TextWriter output)
+    {
+        _input = input;
+        _output = output;
+        _http = new ActivityListener
+        {
+            ShouldListenTo = source => source.Name == "System.Net.Http",
+            Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData,
+            ActivityStarted = _ => Interlocked.Increment(ref _requestsInFlight),
+            ActivityStopped = activity =>
+            {
+                lock (Requests)
+                    Requests.Add($"{activity.GetTagItem("http.request.method")} {new Uri((string)activity.GetTagItem("url.full")!).AbsolutePath}");
+                Interlocked.Decrement(ref _requestsInFlight);
+            },
+        };
+        ActivitySource.AddActivityListener(_http);
+
+        var storage = new MemorySecureStorage();
+        if (!string.IsNullOrEmpty(userToken))
+            storage.SetAsync("user_token", userToken).Wait();
+        var launcher = new PrintingLauncher(this);
+        PrintingLauncher.SetDefault(typeof(SecureStorage), storage);
+        PrintingLauncher.SetDefault(typeof(Launcher), launcher);
+        PrintingLauncher.SetDefault(typeof(Share), launcher);
+        DispatcherProvider.SetCurrent(Ui);
+
+        Ui.Invoke(() =>
+        {
+            var app = MauiProgram.CreateMauiApp();
+            _context = new MauiContext(new PlatformServices(app.Services, this));
+            var application = app.Services.GetRequiredService<IApplication>();
+            Attach((Element)application, new PlainElementHandler());
+            var window = (Window)application.CreateWindow(null);
+            Attach(window, new PlainElementHandler());
+            _shell = (Shell)window.Page!;
+            Attach(_shell, new PlainViewHandler());
+            Application.Current!.PageAppearing += (_, page) => Attach(page, new PlainViewHandler());
+            ShowCurrentTab();
+        });
+        Settle();
+    }
+
+    public void Print(string line)
+    {
+        lock (_output)
+            _output.WriteLine(line);
+    }
+
+    private void Attach(Element element, IElementHandler handler)
+    {
+        if (element.Handler is not null)
+            return;
+        handler.SetMauiContext(_context);
+        element.Handler = handler;
+    }
+
+    /// <summary>A platform creates the page of the tab it shows; without one the Shell leaves that to us.</summary>
+    private void ShowCurrentTab()
+    {
+        var content = _shell.CurrentItem.CurrentItem.CurrentItem;
+        Attach(((IShellContentController)content).GetOrCreateContent(), new PlainViewHandler());
+    }
+
+    internal Task<bool> ShowAlert(Page page, AlertArguments alert)
+    {
+        Print($"[{alert.Title}] {alert.Message} ({alert.Accept ?? alert.Cancel})");
+        return Task.FromResult(alert.Accept is not null);
+    }
+
+    /// <summary>Prints the sheet's buttons and takes the next input line, a button's text or number, as the choice.</summary>
+    internal Task<string> ShowActionSheet(Page page, ActionSheetArguments sheet)
+    {
+        var buttons = sheet.Buttons.Append(sheet.Destruction).Append(sheet.Cancel).OfType<string>().ToList();
+        Print($"[{sheet.Title}] " + string.Join("  ", buttons.Select((b, i) => $"({i + 1}) {b}")));
+        var line = _input.ReadLine()?.Trim() ?? "";
+        var choice = int.TryParse(line, out var n) && n >= 1 && n <= buttons.Count ? buttons[n - 1] : buttons.FirstOrDefault(b => b == line);
+        Print($"> {choice ?? sheet.Cancel}");
+        return Task.FromResult(choice ?? sheet.Cancel);
+    }
+
+    /// <summary>Waits until no work is queued on the UI thread, no app timer is due and no request is in flight, for a while.</summary>
+    public void Settle()
+    {
+        var quietSince = Stopwatch.StartNew();
+        var deadline = Stopwatch.StartNew();
+        while (quietSince.ElapsedMilliseconds < 150 && deadline.ElapsedMilliseconds < 15000)
+        {
+            Thread.Sleep(10);
+            if (Ui.IsBusy || Volatile.Read(ref _requestsInFlight) > 0)
+                quietSince.Restart();
+        }
+    }
+
+    /// <summary>The current page drawn as text, its tappable elements numbered.</summary>
+    public string Draw()
+    {
+        _screen = Ui.Invoke(() => Screen.Draw(CurrentPage));
+        return _screen.Text;
+    }
+
+    public Page CurrentPage => Ui.Invoke(() => _shell.CurrentPage);
+
+    /// <summary>Runs one command, waits for the app to settle and returns the screen.</summary>
+    public string Run(string command)
+    {
+        var parts = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length == 0)
+            return Draw();
+        var verb = parts[0];
+        var target = parts.Length > 1 && int.TryParse(parts[1], out var n) ? _screen.Find(n) : null;
+        Ui.Invoke(() =>
+        {
+            switch (verb)
+            {
+                case "tap": Tap(target); break;
+                case "type" when target is InputView field: field.Text = parts.Length > 2 ? parts[2] : ""; break;
+                case "search" when target is SearchBar bar: bar.OnSearchButtonPressed(); break;
+                case "focus" when target is View view: ((IView)view).IsFocused = true; break;
+                case "more" when target is ItemsView list: list.SendRemainingItemsThresholdReached(); break;
+                case "refresh": Refresh(CurrentPage); break;
+                case "back": _ = _shell.Navigation.PopAsync(); break;
+                case "tab" when parts.Length > 1: Tab(parts[1]); break;
+                default: Print($"[?] {command}"); break;
+            }
+        });
+        Settle();
+        return Draw();
+    }
+
+    private void Tap(object? target)
+    {
+        switch (target)
+        {
+            case Button button: button.SendClicked(); break;
+            case ImageButton button: button.SendClicked(); break;
+            case Screen.Row row: row.List.SelectedItem = row.Item; break;
+            case View view:
+                foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                    SendTapped.Invoke(tap, [view, null]);
+                break;
+            default: Print("[?] không có gì để chạm"); break;
+        }
+    }
+
+    private static void Refresh(Element element)
+    {
+        if (element is RefreshView refresh)
+            refresh.IsRefreshing = true;
+        foreach (var child in ((IElementController)element).LogicalChildren)
+            Refresh(child);
+    }
+
+    private async void Tab(string name)
+    {
+        var content = _shell.Items.SelectMany(i => i.Items).SelectMany(s => s.Items)
+            .FirstOrDefault(c => c.Route == name || c.Title == name);
+        if (content is null)
+        {
+            Print($"[?] không có tab {name}");
+            return;
+        }
+        await _shell.GoToAsync($"//{content.Route}");
+        ShowCurrentTab();
+    }
+
+    /// <summary>Reads commands, one a line, and prints the screen after each.</summary>
+    public void RunLoop()
+    {
+        Print(Draw());
+        while (_input.ReadLine() is { } line && line.Trim() != "quit")
+        {
+            Print($"> {line}");
+            Print(Run(line));
+        }
+    }
+
+    public void Dispose()
+    {
+        _http.Dispose();
+        Ui.Dispose();
+    }
+}

@@ -1,0 +1,84 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Builder;
+using Phone;
+using ShopApi;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DalraVia.Tests;
+
+/// <summary>
+/// The app as it starts on the stand-in phone, against the API stand-in in this process, driven
+/// by the phone's own commands.
+/// </summary>
+public sealed class AppSession : IAsyncDisposable
+{
+    public const string Token = "demo-token-123";
+
+    private readonly WebApplication _api;
+    private readonly HttpClient _client = new();
+    private readonly StringWriter _log = new();
+
+    private AppSession(WebApplication api, string? token, string input)
+    {
+        _api = api;
+        Environment.SetEnvironmentVariable("API_BASE_URL", ShopServer.Address(api));
+        _client.BaseAddress = new Uri(ShopServer.Address(api));
+        _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Token);
+        Phone = new PhoneHost(token, new StringReader(input), _log);
+        Screen = Phone.Draw();
+    }
+
+    public PhoneHost Phone { get; }
+
+    /// <summary>The screen after the last command.</summary>
+    public string Screen { get; private set; }
+
+    /// <summary>What the phone printed besides the screens: alerts, the launcher, the share sheet.</summary>
+    public string Log => _log.ToString();
+
+    /// <param name="input">The lines an action sheet reads.</param>
+    public static async Task<AppSession> Start(string? token = Token, string input = "")
+    {
+        var api = ShopServer.Build(0);
+        await api.StartAsync();
+        return new AppSession(api, token, input);
+    }
+
+    public string Do(string command) => Screen = Phone.Run(command);
+
+    /// <summary>The number the screen gives the element drawn as <paramref name="text"/>, after the first line holding <paramref name="after"/>.</summary>
+    public int N(string text, string? after = null)
+    {
+        var lines = Screen.Split('\n');
+        var start = after is null ? 0 : Array.FindIndex(lines, l => l.Contains(after));
+        var pattern = new Regex(@"\[(\d+)\] " + Regex.Escape(text));
+        var match = lines.Skip(Math.Max(start, 0)).Select(l => pattern.Match(l)).FirstOrDefault(m => m.Success)
+            ?? throw new Xunit.Sdk.XunitException($"No '{text}' on the screen:\n{Screen}");
+        return int.Parse(match.Groups[1].Value);
+    }
+
+    /// <summary>The number of the list row that shows <paramref name="text"/>.</summary>
+    public int Row(string text)
+    {
+        var lines = Screen.Split('\n');
+        var at = Array.FindIndex(lines, l => l.Contains(text));
+        var row = lines.Take(at + 1).Reverse().Select(l => Regex.Match(l, @"\[(\d+)\] ▸")).First(m => m.Success);
+        return int.Parse(row.Groups[1].Value);
+    }
+
+    public string Tap(string text, string? after = null) => Do($"tap {N(text, after)}");
+
+    /// <summary>A GET on the API stand-in as the signed-in user.</summary>
+    public async Task<JsonElement> Get(string path) => await _client.GetFromJsonAsync<JsonElement>(path);
+
+    public async ValueTask DisposeAsync()
+    {
+        Phone.Dispose();
+        await _api.StopAsync();
+        await _api.DisposeAsync();
+    }
+}
