@@ -47,6 +47,8 @@ public partial class ProductDetailPage : ContentPage
         lblPrice.Text = _product.SalePrice is > 0 ? $"{_product.SalePrice:N0} đ" : $"{_product.Price:N0} đ";
         lblOldPrice.Text = _product.SalePrice is > 0 ? $"{_product.Price:N0} đ" : "";
         QuantityEntry.Text = _product.Quantity.ToString();
+        // Showing the opening quantity is not a change, so it schedules no cart update.
+        _quantityDebounceTimer?.Stop();
         _quantity = _product.Quantity;
         FeaturedImage.Source = _product.FullImageUrl;
         layoutInvoice.IsVisible = _product.Invoice == "TRUE";

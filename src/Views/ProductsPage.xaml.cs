@@ -128,6 +128,7 @@ public partial class ProductsPage : ContentPage
                         Manufacturer = product.Manufacturer,
                         Image = product.Image,
                         Price = product.Price,
+                        SalePrice = product.SalePrice,
                         Invoice = product.Invoice,
                         Quantity = product.Quantity,
                         Description = product.Description,

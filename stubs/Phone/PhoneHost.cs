@@ -69,6 +69,11 @@ public sealed class PhoneHost : IDisposable
             _shell = (Shell)window.Page!;
             Attach(_shell, new PlainViewHandler());
             Application.Current!.PageAppearing += (_, page) => Attach(page, new PlainViewHandler());
+            _shell.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(Shell.CurrentState))
+                    ShowCurrentTab();
+            };
             ShowCurrentTab();
         });
         Settle();
@@ -134,31 +139,35 @@ public sealed class PhoneHost : IDisposable
 
     public Page CurrentPage => Ui.Invoke(() => _shell.CurrentPage);
 
-    /// <summary>Runs one command, waits for the app to settle and returns the screen.</summary>
-    public string Run(string command)
+    /// <summary>
+    /// Runs a line's commands, then waits for the app to settle and returns the screen. Commands
+    /// joined by ";" run without a wait between them, as quick taps do, and their numbers are
+    /// those of the screen before the line.
+    /// </summary>
+    public string Run(string line)
     {
-        var parts = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
-        if (parts.Length == 0)
-            return Draw();
-        var verb = parts[0];
-        var target = parts.Length > 1 && int.TryParse(parts[1], out var n) ? _screen.Find(n) : null;
-        Ui.Invoke(() =>
-        {
-            switch (verb)
-            {
-                case "tap": Tap(target); break;
-                case "type" when target is InputView field: field.Text = parts.Length > 2 ? parts[2] : ""; break;
-                case "search" when target is SearchBar bar: bar.OnSearchButtonPressed(); break;
-                case "focus" when target is View view: ((IView)view).IsFocused = true; break;
-                case "more" when target is ItemsView list: list.SendRemainingItemsThresholdReached(); break;
-                case "refresh": Refresh(CurrentPage); break;
-                case "back": _ = _shell.Navigation.PopAsync(); break;
-                case "tab" when parts.Length > 1: Tab(parts[1]); break;
-                default: Print($"[?] {command}"); break;
-            }
-        });
+        foreach (var command in line.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+            Ui.Invoke(() => Execute(command));
         Settle();
         return Draw();
+    }
+
+    private void Execute(string command)
+    {
+        var parts = command.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        var target = parts.Length > 1 && int.TryParse(parts[1], out var n) ? _screen.Find(n) : null;
+        switch (parts[0])
+        {
+            case "tap": Tap(target); break;
+            case "type" when target is InputView field: Type(field, parts.Length > 2 ? parts[2] : ""); break;
+            case "search" when target is SearchBar bar: bar.OnSearchButtonPressed(); break;
+            case "focus" when target is View view: ((IView)view).IsFocused = true; break;
+            case "more" when target is ItemsView list: list.SendRemainingItemsThresholdReached(); break;
+            case "refresh": Refresh(CurrentPage); break;
+            case "back": _ = _shell.Navigation.PopAsync(); break;
+            case "tab" when parts.Length > 1: Tab(parts[1]); break;
+            default: Print($"[?] {command}"); break;
+        }
     }
 
     private void Tap(object? target)
@@ -176,6 +185,14 @@ public sealed class PhoneHost : IDisposable
         }
     }
 
+    /// <summary>Types the text a key at a time, as a keyboard does; no text clears the field.</summary>
+    private static void Type(InputView field, string text)
+    {
+        field.Text = "";
+        for (var i = 1; i <= text.Length; i++)
+            field.Text = text[..i];
+    }
+
     private static void Refresh(Element element)
     {
         if (element is RefreshView refresh)
@@ -184,7 +201,7 @@ public sealed class PhoneHost : IDisposable
             Refresh(child);
     }
 
-    private async void Tab(string name)
+    private void Tab(string name)
     {
         var content = _shell.Items.SelectMany(i => i.Items).SelectMany(s => s.Items)
             .FirstOrDefault(c => c.Route == name || c.Title == name);
@@ -193,8 +210,7 @@ public sealed class PhoneHost : IDisposable
             Print($"[?] không có tab {name}");
             return;
         }
-        await _shell.GoToAsync($"//{content.Route}");
-        ShowCurrentTab();
+        _ = _shell.GoToAsync($"//{content.Route}");
     }
 
     /// <summary>Reads commands, one a line, and prints the screen after each.</summary>

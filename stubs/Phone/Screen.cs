@@ -35,18 +35,21 @@ internal sealed partial class Screen(List<object> targets)
     {
         if (element is VisualElement { IsVisible: false })
             return [];
-        if (element is VisualElement { InputTransparent: true })
+        // An input-transparent element lets taps through; its children too, unless it stops the cascade.
+        var self = input && element is not VisualElement { InputTransparent: true };
+        if (!self && element.GetType().GetProperty("CascadeInputTransparent")?.GetValue(element) is true)
             input = false;
-        var tappable = input && element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+        var tappable = self && element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
         string Number(object target)
         {
             targets.Add(target);
             return $"[{targets.Count}] ";
         }
-        var prefix = tappable || (input && element is Button or ImageButton or InputView) ? Number(element) : "";
+        var prefix = tappable || (self && element is Button or ImageButton or InputView) ? Number(element) : "";
 
         List<string> lines = element switch
         {
+            Label { TextDecorations: TextDecorations.Strikethrough } label => Words(label.Text).Select(t => $"~~{t}~~").ToList(),
             Label label => Words(label.FormattedText?.ToString() ?? label.Text),
             Button button => [$"{(IsFilled(button.BackgroundColor) ? "[" : "(")}{button.Text}{(IsFilled(button.BackgroundColor) ? "]" : ")")}"],
             ImageButton button => [$"({Describe(button.Source)})"],
@@ -61,7 +64,7 @@ internal sealed partial class Screen(List<object> targets)
                 .SelectMany(row =>
                 {
                     var cells = row.OrderBy(c => Grid.GetColumn((BindableObject)c)).Select(c => Walk(c, targets, input)).ToList();
-                    return cells.Count > 1 && cells.All(c => c.Count <= 2) ? Inline(cells) : cells.SelectMany(c => c);
+                    return cells.Count(c => c.Count > 0) > 1 && cells.All(c => c.Count <= 2) ? Inline(cells) : cells.SelectMany(c => c);
                 }).ToList(),
             _ => Children(element).SelectMany(c => Walk(c, targets, input)).ToList(),
         };

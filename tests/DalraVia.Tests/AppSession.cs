@@ -72,8 +72,17 @@ public sealed class AppSession : IAsyncDisposable
 
     public string Tap(string text, string? after = null) => Do($"tap {N(text, after)}");
 
+    /// <summary>How many times the app sent this request, e.g. "POST /api/cart/update".</summary>
+    public int Sent(string request) => Phone.Requests.Count(r => r == request);
+
     /// <summary>A GET on the API stand-in as the signed-in user.</summary>
     public async Task<JsonElement> Get(string path) => await _client.GetFromJsonAsync<JsonElement>(path);
+
+    /// <summary>The quantity the API stand-in's cart holds for a product, 0 when it has no line.</summary>
+    public async Task<int> CartQuantity(int productId) =>
+        (await Get("/api/cart")).GetProperty("data").EnumerateArray()
+            .Where(l => l.GetProperty("productId").GetInt32() == productId)
+            .Select(l => l.GetProperty("quantity").GetInt32()).SingleOrDefault();
 
     public async ValueTask DisposeAsync()
     {
