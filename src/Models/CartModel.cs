@@ -14,6 +14,8 @@ public partial class CartModel : ObservableObject
     public string ProductImage { get; set; }
     public decimal Price { get; set; }
     public string Invoice { get; set; }
+    /// <summary>The product's stock status, 0 when out of stock.</summary>
+    public int Status { get; set; }
 
     [ObservableProperty]
     private int quantity;

@@ -148,6 +148,8 @@ namespace DalraVia.Views
                 Manufacturer = cartItem.Manufacturer,
                 Image = cartItem.ProductImage,
                 Price = cartItem.Price,
+                Invoice = cartItem.Invoice,
+                Status = cartItem.Status,
                 Quantity = cartItem.Quantity
             };
 
@@ -265,6 +267,8 @@ namespace DalraVia.Views
                     var result = await response.Content.ReadFromJsonAsync<OrderSubmitResponse>();
                     await DisplayAlert("Thông báo", "Đặt hàng thành công!", "OK");
                     cvCart.ItemsSource = null;
+                    _cartItems.Clear();
+                    UpdateTotalPrice();
                     // The shared cart service is emptied after the server accepts the order.
                     CartService.Instance.CartItems.Clear();
                     labelMessage.Text = "Xin cảm ơn quý khách. Đơn hàng đặt thành công.";

@@ -24,6 +24,7 @@ public sealed class PhoneHost : IDisposable
     private Screen _screen = new([]);
     private MauiContext _context = null!;
     private Shell _shell = null!;
+    private readonly List<Task> _navigations = new();
 
     public UiThread Ui { get; } = new();
 
@@ -49,9 +50,12 @@ public sealed class PhoneHost : IDisposable
         };
         ActivitySource.AddActivityListener(_http);
 
-        var storage = new MemorySecureStorage();
+        // Like a phone's runtime, keep threads ready so that work handed to the pool (an HTTP
+        // request's first steps) does not wait behind the threads this host blocks.
+        ThreadPool.SetMinThreads(Math.Max(16, Environment.ProcessorCount), 16);
+        var storage = new MemorySecureStorage(Ui);
         if (!string.IsNullOrEmpty(userToken))
-            storage.SetAsync("user_token", userToken).Wait();
+            storage.SetAsync("user_token", userToken);
         var launcher = new PrintingLauncher(this);
         PrintingLauncher.SetDefault(typeof(SecureStorage), storage);
         PrintingLauncher.SetDefault(typeof(Launcher), launcher);
@@ -117,7 +121,10 @@ public sealed class PhoneHost : IDisposable
         return Task.FromResult(choice ?? sheet.Cancel);
     }
 
-    /// <summary>Waits until no work is queued on the UI thread, no app timer is due and no request is in flight, for a while.</summary>
+    /// <summary>
+    /// Waits until no work is queued on the UI thread, no app timer is due, no request is in flight
+    /// no navigation of the phone's own is under way and no work waits for a pool thread, for a while.
+    /// </summary>
     public void Settle()
     {
         var quietSince = Stopwatch.StartNew();
@@ -125,9 +132,10 @@ public sealed class PhoneHost : IDisposable
         while (quietSince.ElapsedMilliseconds < 150 && deadline.ElapsedMilliseconds < 15000)
         {
             Thread.Sleep(10);
-            if (Ui.IsBusy || Volatile.Read(ref _requestsInFlight) > 0)
+            if (Ui.IsBusy || Volatile.Read(ref _requestsInFlight) > 0 || _navigations.Any(t => !t.IsCompleted) || ThreadPool.PendingWorkItemCount > 0)
                 quietSince.Restart();
         }
+        _navigations.Clear();
     }
 
     /// <summary>The current page drawn as text, its tappable elements numbered.</summary>
@@ -164,7 +172,7 @@ public sealed class PhoneHost : IDisposable
             case "focus" when target is View view: ((IView)view).IsFocused = true; break;
             case "more" when target is ItemsView list: list.SendRemainingItemsThresholdReached(); break;
             case "refresh": Refresh(CurrentPage); break;
-            case "back": _ = _shell.Navigation.PopAsync(); break;
+            case "back": _navigations.Add(_shell.Navigation.PopAsync()); break;
             case "tab" when parts.Length > 1: Tab(parts[1]); break;
             default: Print($"[?] {command}"); break;
         }
@@ -210,7 +218,7 @@ public sealed class PhoneHost : IDisposable
             Print($"[?] không có tab {name}");
             return;
         }
-        _ = _shell.GoToAsync($"//{content.Route}");
+        _navigations.Add(_shell.GoToAsync($"//{content.Route}"));
     }
 
     /// <summary>Reads commands, one a line, and prints the screen after each.</summary>

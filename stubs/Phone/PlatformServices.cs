@@ -37,18 +37,25 @@ internal sealed class PlatformServices(IServiceProvider app, PhoneHost phone) : 
         GetKeyedService(serviceType, serviceKey) ?? throw new InvalidOperationException($"No service {serviceType} for key {serviceKey}.");
 }
 
-/// <summary>Secure storage kept in memory, answered off the UI thread as a phone's keystore is.</summary>
-internal sealed class MemorySecureStorage : ISecureStorage
+/// <summary>Secure storage kept in memory; like a phone's keystore it answers later, here in a later turn of the UI thread.</summary>
+internal sealed class MemorySecureStorage(UiThread ui) : ISecureStorage
 {
     private readonly Dictionary<string, string> _values = new();
 
-    public Task<string?> GetAsync(string key) => Task.Run(() => { lock (_values) return _values.GetValueOrDefault(key); });
+    public Task<string?> GetAsync(string key) => Later(() => _values.GetValueOrDefault(key));
 
-    public Task SetAsync(string key, string value) => Task.Run(() => { lock (_values) _values[key] = value; });
+    public Task SetAsync(string key, string value) => Later(() => _values[key] = value);
 
-    public bool Remove(string key) { lock (_values) return _values.Remove(key); }
+    public bool Remove(string key) => _values.Remove(key);
 
-    public void RemoveAll() { lock (_values) _values.Clear(); }
+    public void RemoveAll() => _values.Clear();
+
+    private Task<T> Later<T>(Func<T> read)
+    {
+        var answer = new TaskCompletionSource<T>();
+        ui.Enqueue(() => answer.SetResult(read()));
+        return answer.Task;
+    }
 }
 
 /// <summary>The launcher and the share sheet: each prints what it was handed.</summary>

@@ -66,7 +66,7 @@ public static class ShopServer
                 return new
                 {
                     l.Id, l.ProductId, ProductName = p.Name, p.Manufacturer, ProductImage = p.Image,
-                    Price = p.EffectivePrice, l.Quantity, p.Invoice,
+                    Price = p.EffectivePrice, l.Quantity, p.Invoice, p.Status,
                 };
             }).ToList(),
         });

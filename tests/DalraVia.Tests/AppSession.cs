@@ -66,6 +66,7 @@ public sealed class AppSession : IAsyncDisposable
     {
         var lines = Screen.Split('\n');
         var at = Array.FindIndex(lines, l => l.Contains(text));
+        if (at < 0) throw new Xunit.Sdk.XunitException($"No row {text}:\n{Screen}");
         var row = lines.Take(at + 1).Reverse().Select(l => Regex.Match(l, @"\[(\d+)\] ▸")).First(m => m.Success);
         return int.Parse(row.Groups[1].Value);
     }
@@ -77,6 +78,9 @@ public sealed class AppSession : IAsyncDisposable
 
     /// <summary>A GET on the API stand-in as the signed-in user.</summary>
     public async Task<JsonElement> Get(string path) => await _client.GetFromJsonAsync<JsonElement>(path);
+
+    /// <summary>A POST on the API stand-in as the signed-in user.</summary>
+    public async Task Post(string path, object body) => (await _client.PostAsJsonAsync(path, body)).EnsureSuccessStatusCode();
 
     /// <summary>The quantity the API stand-in's cart holds for a product, 0 when it has no line.</summary>
     public async Task<int> CartQuantity(int productId) =>
