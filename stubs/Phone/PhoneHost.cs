@@ -122,7 +122,7 @@ public sealed class PhoneHost : IDisposable
     }
 
     /// <summary>
-    /// Waits until no work is queued on the UI thread, no app timer is due, no request is in flight
+    /// Waits until no work is queued on the UI thread, no app timer is due, no request is in flight,
     /// no navigation of the phone's own is under way and no work waits for a pool thread, for a while.
     /// </summary>
     public void Settle()
@@ -212,7 +212,7 @@ public sealed class PhoneHost : IDisposable
     private void Tab(string name)
     {
         var content = _shell.Items.SelectMany(i => i.Items).SelectMany(s => s.Items)
-            .FirstOrDefault(c => c.Route == name || c.Title == name);
+            .FirstOrDefault(c => c.Route == name);
         if (content is null)
         {
             Print($"[?] không có tab {name}");

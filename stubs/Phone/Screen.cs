@@ -51,9 +51,9 @@ internal sealed partial class Screen(List<object> targets)
         {
             Label { TextDecorations: TextDecorations.Strikethrough } label => Words(label.Text).Select(t => $"~~{t}~~").ToList(),
             Label label => Words(label.FormattedText?.ToString() ?? label.Text),
-            Button button => [$"{(IsFilled(button.BackgroundColor) ? "[" : "(")}{button.Text}{(IsFilled(button.BackgroundColor) ? "]" : ")")}"],
+            Button button => [IsFilled(button.BackgroundColor) ? $"[{button.Text}]" : $"({button.Text})"],
             ImageButton button => [$"({Describe(button.Source)})"],
-            InputView field => [$"✎ {(field as Entry)?.Placeholder ?? (field as SearchBar)?.Placeholder}: {(field is Entry { IsPassword: true } ? new string('•', field.Text?.Length ?? 0) : field.Text)}"],
+            InputView field => [$"✎ {field.Placeholder}: {(field is Entry { IsPassword: true } ? new string('•', field.Text?.Length ?? 0) : field.Text)}"],
             Image image => image.Source is FontImageSource && !tappable ? [] : [$"<{Describe(image.Source)}>"],
             BoxView box => IsFilled(box.Color ?? box.BackgroundColor) ? ["▬"] : [],
             WebView web => Words(HtmlText((web.Source as HtmlWebViewSource)?.Html)),

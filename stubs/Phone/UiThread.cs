@@ -92,8 +92,7 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
 
     public bool DispatchDelayed(TimeSpan delay, Action action)
     {
-        var timer = new Timer(_ => Enqueue(action));
-        timer.Change(delay, Timeout.InfiniteTimeSpan);
+        Task.Delay(delay).ContinueWith(_ => Enqueue(action));
         return true;
     }
 
