@@ -19,7 +19,7 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
     }
 
     /// <summary>True while work is queued or running on the UI thread, or an app timer is due.</summary>
-    public bool IsBusy => _queue.Count > 0 || Volatile.Read(ref _busy) > 0 || Volatile.Read(ref _runningTimers) > 0;
+    public bool IsBusy => Volatile.Read(ref _busy) > 0 || Volatile.Read(ref _runningTimers) > 0;
 
     private void Loop()
     {

@@ -71,19 +71,11 @@ public class AccountNewsTests
         TeaserAndBody = "<p>Giữ ấm cơ thể và <b>rửa tay</b> thường xuyên.</p>",
     };
 
-    private static NewsDetailPage Open(AppSession app, Article article)
-    {
-        var page = app.Phone.Ui.Invoke(() => new NewsDetailPage(article));
-        app.Phone.Ui.Invoke(() => { _ = Shell.Current.Navigation.PushAsync(page); });
-        app.Do("");
-        return page;
-    }
-
     [Fact]
     public async Task ANewsArticleShowsItselfGoesBackAndSharesItsTitle()
     {
         await using var app = await AppSession.Start(input: "Chia sẻ\n");
-        var page = Open(app, Article("https://example.org/cum.png"));
+        var page = app.Open(() => new NewsDetailPage(Article("https://example.org/cum.png")));
 
         Assert.Contains("Cách phòng cảm cúm mùa đông", app.Screen);
         Assert.Contains("Dec 01, 2026", app.Screen);
@@ -105,7 +97,7 @@ public class AccountNewsTests
     {
         await using var app = await AppSession.Start();
 
-        Open(app, Article(null));
+        app.Open(() => new NewsDetailPage(Article(null)));
 
         Assert.DoesNotContain("<ảnh", app.Screen);
         Assert.Contains("▬", app.Screen);

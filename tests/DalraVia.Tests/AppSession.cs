@@ -73,6 +73,15 @@ public sealed class AppSession : IAsyncDisposable
 
     public string Tap(string text, string? after = null) => Do($"tap {N(text, after)}");
 
+    /// <summary>Pushes a page the app's own screens do not open, as its caller would, and waits for it to settle.</summary>
+    public T Open<T>(Func<T> create) where T : Page
+    {
+        var page = Phone.Ui.Invoke(create);
+        Phone.Ui.Invoke(() => { _ = Shell.Current.Navigation.PushAsync(page); });
+        Do("");
+        return page;
+    }
+
     /// <summary>How many times the app sent this request, e.g. "POST /api/cart/update".</summary>
     public int Sent(string request) => Phone.Requests.Count(r => r == request);
 

@@ -177,8 +177,7 @@ public class CartOrderTests
     {
         await using var app = await AppSession.Start();
 
-        app.Phone.Ui.Invoke(() => { _ = Shell.Current.Navigation.PushAsync(new OrderDetailPage(999)); });
-        app.Do("");
+        app.Open(() => new OrderDetailPage(999));
 
         Assert.Contains("[Lỗi] Có lỗi xảy ra: Response status code does not indicate success: 404", app.Log);
     }
