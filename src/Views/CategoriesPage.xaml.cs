@@ -45,6 +45,7 @@ namespace DalraVia.Views
             if (e.CurrentSelection.Count == 0) return;
 
             var selectedItem = e.CurrentSelection.FirstOrDefault() as ProductCategoryModel;
+            cvCategorySidebar.SelectedItem = null;
 
             if (selectedItem != null)
             {

@@ -166,6 +166,7 @@ public partial class OrdersPage : ContentPage
             return;
         // Lấy đơn hàng được chọn
         var selectedOrder = e.CurrentSelection.FirstOrDefault() as Order;
+        ordersCollectionView.SelectedItem = null;
         if (selectedOrder != null)
         {
             // Xử lý sự kiện khi chọn đơn hàng, ví dụ: mở trang chi tiết đơn hàng

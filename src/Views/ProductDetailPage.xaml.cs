@@ -233,6 +233,7 @@ public partial class ProductDetailPage : ContentPage
             return;
 
         var selectedProduct = e.CurrentSelection.FirstOrDefault() as ProductModel;
+        cvNewProduct.SelectedItem = null;
 
         if (selectedProduct != null)
         {

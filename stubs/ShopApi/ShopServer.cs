@@ -196,7 +196,7 @@ public static class ShopServer
         var user = UserOf(ctx, store);
         string? keyword = ctx.Request.Query["keyword"];
         if (byKeyword && !string.IsNullOrEmpty(keyword))
-            products = products.Where(p => p.Name.Contains(keyword, StringComparison.Ordinal));
+            products = products.Where(p => p.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase));
         var (items, page, last) = Paged(products.OrderBy(p => p.Id), ctx.Request, ProductPageSize);
         return Results.Ok(new
         {

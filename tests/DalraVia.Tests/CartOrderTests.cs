@@ -141,6 +141,10 @@ public class CartOrderTests
         Assert.Contains("[Đơn giao]", app.Screen);
         Assert.Contains("Sữa rửa mặt Cetaphil 125ml  Số lượng: 1  Tổng giá: 189,000 đ", app.Screen);
         Assert.DoesNotContain("378,000 đ", app.Screen);
+
+        app.Do("back");
+        app.Do($"tap {app.Row("HD1003")}");
+        Assert.StartsWith("=== Chi tiết đơn hàng ===", app.Screen);
     }
 
     [Fact]

@@ -24,7 +24,7 @@ public class ProductTests
     {
         await using var app = await AppSession.Start();
 
-        app.Do("type 1 Vitamin");
+        app.Do("type 1 vitamin");
         Assert.Equal(2, app.Sent("GET /api/products"));
         Assert.Contains("Vitamin C 500mg", app.Screen);
         Assert.Contains("Vitamin tổng hợp Multivitamin", app.Screen);
@@ -119,6 +119,10 @@ public class ProductTests
         Assert.StartsWith("=== Vitamin & khoáng chất ===", app.Screen);
         Assert.Contains("Canxi Nano D3", app.Screen);
         Assert.DoesNotContain("Hapacol", app.Screen);
+
+        app.Do("back");
+        app.Do($"tap {app.Row("Vitamin & khoáng chất")}");
+        Assert.StartsWith("=== Vitamin & khoáng chất ===", app.Screen);
     }
 
     [Fact]
