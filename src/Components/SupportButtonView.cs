@@ -40,6 +40,8 @@ namespace DalraVia.Components
 	using global::Microsoft;
 	public partial class SupportButtonView : global::Microsoft.Maui.Controls.ContentView
 	{
+		private bool _pulsing;
+
 		public SupportButtonView()
 		{
 			InitializeComponent();
@@ -75,22 +77,26 @@ namespace DalraVia.Components
 		protected override void OnParentSet()
 		{
 			base.OnParentSet();
-			StartPulsingAnimation();
+			// The pulse ends once the view has left its parent; a new parent starts it again.
+			if (Parent is not null && !_pulsing)
+				StartPulsingAnimation();
 		}
 
 		private void StartPulsingAnimation()
 		{
+			_pulsing = true;
 			Task.Run(async () =>
 			{
 				// Each cycle grows the icon and shrinks it back, 800 ms each way, so one pulse
-				// takes 1600 ms and the loop never ends.
-				while (true)
+				// takes 1600 ms; the loop ends once the view leaves its parent.
+				while (Parent is not null)
 				{
 					// Scale 1.15 is 15% larger than the resting size of 1 set in the markup, and
 					// SinInOut eases both ends of the swing.
 					await IconSupportAgent.ScaleTo(1.15, 800, Easing.SinInOut);
 					await IconSupportAgent.ScaleTo(1, 800, Easing.SinInOut);
 				}
+				_pulsing = false;
 			});
 		}
 	}

@@ -16,22 +16,35 @@ namespace DalraVia.Controls
             set => SetValue(SourceProperty, value);
         }
 
+        private bool _shimmering;
+        private System.ComponentModel.PropertyChangedEventHandler? _imageLoading;
+
         public SkeletonImage()
         {
             InitializeComponent();
             StartShimmerAnimation();
         }
 
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            // The shimmer ends once the control has left its page; putting it back starts it again.
+            if (Parent is not null && !_shimmering)
+                StartShimmerAnimation();
+        }
+
         private async void StartShimmerAnimation()
         {
-            while (true)
+            _shimmering = true;
+            do
             {
                 // A zero-duration move snaps the shimmer back off the left edge before each sweep.
                 // Width is read again on every pass, so the sweep follows the control's current
                 // size.
                 await ShimmerEffect.TranslateTo(-this.Width, 0, 0);
                 await ShimmerEffect.TranslateTo(this.Width, 0, 1200, Easing.Linear);
-            }
+            } while (Parent is not null);
+            _shimmering = false;
         }
 
         private static async void OnSourceChanged(BindableObject bindable, object oldValue, object newValue)
@@ -47,7 +60,9 @@ namespace DalraVia.Controls
 
                 control.ActualImage.Source = newSource;
 
-                control.ActualImage.PropertyChanged += (s, e) =>
+                // The previous source's listener goes, so one listener watches the image.
+                control.ActualImage.PropertyChanged -= control._imageLoading;
+                control.ActualImage.PropertyChanged += control._imageLoading = (s, e) =>
                 {
                     if (e.PropertyName == nameof(Image.IsLoading) && !control.ActualImage.IsLoading)
                     {

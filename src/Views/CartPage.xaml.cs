@@ -73,12 +73,17 @@ namespace DalraVia.Views
                 }
                 else
                 {
+                    // Lines shown before the server's cart emptied go too.
+                    _cartItems.Clear();
+                    CartService.Instance.CartItems.Clear();
+                    cvCart.ItemsSource = null;
+                    UpdateTotalPrice();
                     labelMessage.IsVisible = true;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("Lỗi", "Không thể tải giỏ hàng: " + ex.Message, "OK");
             }
             finally
             {
@@ -120,9 +125,13 @@ namespace DalraVia.Views
                     }
 
                     // Gửi PostAsJsonAsync  
-                    await _httpClient.PostAsJsonAsync(
+                    var response = await _httpClient.PostAsJsonAsync(
                         $"{AppConfig.ApiUrl}/cart/update",
                         new { id = cartItem.Id, quantity = cartItem.Quantity });
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Lỗi", "Không thể cập nhật giỏ hàng", "OK");
+                    }
 
                     // The quantity sent is the one current at tick time, not at tap time, and the
                     // total is refreshed once per send.
@@ -196,29 +205,36 @@ namespace DalraVia.Views
             // Inside the item template, the button's BindingContext is the CartModel of its row.
             var cartItem = (CartModel)button.BindingContext;
 
-            var response = await _httpClient.PostAsJsonAsync(
-                $"{AppConfig.ApiUrl}/cart/remove",
-                new { id = cartItem.Id });
-
-            if (response.IsSuccessStatusCode)
+            try
             {
-                _cartItems.Remove(cartItem);
+                var response = await _httpClient.PostAsJsonAsync(
+                    $"{AppConfig.ApiUrl}/cart/remove",
+                    new { id = cartItem.Id });
 
-                // Keep the shared cart service in step with this page's list.
-                CartService.Instance.RemoveItem(cartItem.ProductId);
-                cvCart.ItemsSource = null;
-                cvCart.ItemsSource = _cartItems;
-                UpdateTotalPrice();
-
-                if (_cartItems.Count == 0)
+                if (response.IsSuccessStatusCode)
                 {
-                    labelMessage.Text = "Giỏ hàng trống, tiếp tục mua hàng.";
-                    labelMessage.IsVisible = true;
+                    _cartItems.Remove(cartItem);
+
+                    // Keep the shared cart service in step with this page's list.
+                    CartService.Instance.RemoveItem(cartItem.ProductId);
+                    cvCart.ItemsSource = null;
+                    cvCart.ItemsSource = _cartItems;
+                    UpdateTotalPrice();
+
+                    if (_cartItems.Count == 0)
+                    {
+                        labelMessage.Text = "Giỏ hàng trống, tiếp tục mua hàng.";
+                        labelMessage.IsVisible = true;
+                    }
+                }
+                else
+                {
+                    await DisplayAlert("Lỗi", "Không thể xoá sản phẩm", "OK");
                 }
             }
-            else
+            catch (Exception ex)
             {
-                await DisplayAlert("Lỗi", "Không thể xoá sản phẩm", "OK");
+                await DisplayAlert("Lỗi", "Không thể xoá sản phẩm: " + ex.Message, "OK");
             }
             loadingIndicator.IsVisible = false;
             loadingIndicator.IsRunning = false;
@@ -279,9 +295,9 @@ namespace DalraVia.Views
                     await DisplayAlert("Lỗi", "Đặt hàng thất bại. Vui lòng thử lại!", "OK");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("Lỗi", "Lỗi kết nối: " + ex.Message, "OK");
             }
             finally
             {

@@ -36,7 +36,10 @@ namespace DalraVia.Views
                     cvCategorySidebar.ItemsSource = data.Categories;
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Lỗi", "Không thể tải danh mục: " + ex.Message, "OK");
+            }
         }
 
         private async void cvCategorySidebar_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -12,6 +12,7 @@ public partial class OrdersPage : ContentPage
     private string _currentStatus = "";
     private int _currentPage = 1;
     private int _lastPage = 1;
+    private int _listVersion = 0;
 
     public OrdersPage()
     {
@@ -72,10 +73,13 @@ public partial class OrdersPage : ContentPage
 
     /// <summary>
     /// Callers never await this, so a click can start a load while another is still running. Page 1
-    /// replaces the list, and any later page is appended to it.
+    /// replaces the list, and any later page is appended to it; a load whose list was replaced
+    /// meanwhile drops its answer.
     /// </summary>
     private async void LoadOrders(string status, int page = 1)
     {
+        if (page == 1) _listVersion++;
+        var version = _listVersion;
         loadingIndicator.IsVisible = true;
         loadingIndicator.IsRunning = true;
 
@@ -110,7 +114,7 @@ public partial class OrdersPage : ContentPage
             // Gọi API
             var response = await _httpClient.GetFromJsonAsync<OrderResponse>(url);
 
-            if (response?.Data != null)
+            if (response?.Data != null && version == _listVersion)
             {
                 foreach (var order in response.Data)
                 {
@@ -125,12 +129,14 @@ public partial class OrdersPage : ContentPage
         {
             await DisplayAlert("Lỗi", "Không thể tải danh sách đơn hàng: " + ex.Message, "OK");
         }
-
-        loadingIndicator.IsVisible = false;
-        loadingIndicator.IsRunning = false;
-        // This clears the guard set in OnLoadMoreItems. Because it sits after the catch, a failed
-        // request still allows the next scroll to retry.
-        _isLoadingMore = false;
+        finally
+        {
+            loadingIndicator.IsVisible = false;
+            loadingIndicator.IsRunning = false;
+            // This clears the guard set in OnLoadMoreItems. Because it sits in the finally, a failed
+            // request or a missing token still allows the next scroll to retry.
+            _isLoadingMore = false;
+        }
     }
 
     private async void OnLoadMoreItems(object sender, EventArgs e)
@@ -154,7 +160,18 @@ public partial class OrdersPage : ContentPage
     {
         var button = (Button)sender;
         var Order = (Order)button.BindingContext;
-        var response = await _httpClient.PostAsJsonAsync($"{AppConfig.ApiUrl}/orders/{Order.InvoiceId}/cancel", new { });
+        try
+        {
+            var response = await _httpClient.PostAsJsonAsync($"{AppConfig.ApiUrl}/orders/{Order.InvoiceId}/cancel", new { });
+            if (!response.IsSuccessStatusCode)
+            {
+                await DisplayAlert("Lỗi", "Không thể huỷ đơn hàng", "OK");
+            }
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Lỗi", "Không thể huỷ đơn hàng: " + ex.Message, "OK");
+        }
         // With the default page of 1, the list is cleared and reloaded under the current tab.
         LoadOrders(_currentStatus);
     }

@@ -163,7 +163,7 @@ public partial class ProductDetailPage : ContentPage
 
                 var data = new
                 {
-                    productId = _product.Id,
+                    product_id = _product.Id,
                     quantity = _quantity
                 };
 

@@ -17,6 +17,7 @@ public partial class ProductsPage : ContentPage
     private int _currentPage = 1;
     private int _lastPage = 1;
     private bool _isLoading = false;
+    private int _listVersion = 0;
     private bool _canLoadMore = true;
     private string _searchKeyword = "";
     private IDispatcherTimer? _debounceTimer;
@@ -55,6 +56,7 @@ public partial class ProductsPage : ContentPage
             {
                 _searchKeyword = searchBar.Text.Trim();
                 ResetAndLoad();
+                return;
             }
 
             _searchKeyword = searchBar.Text.Trim();
@@ -77,6 +79,10 @@ public partial class ProductsPage : ContentPage
         // has set the real last page.
         _lastPage = int.MaxValue;
         _canLoadMore = true;
+        // A load still in flight belongs to the old list: its answer is dropped and it does not
+        // hold up this one.
+        _listVersion++;
+        _isLoading = false;
         _allProducts.Clear();
         LoadProducts();
     }
@@ -87,6 +93,7 @@ public partial class ProductsPage : ContentPage
         // could request the same page twice.
         if (_isLoading || _currentPage > _lastPage || !_canLoadMore) return;
         _isLoading = true;
+        var version = _listVersion;
         loadingIndicator.IsVisible = true;
         loadingIndicator.IsRunning = true;
         try
@@ -113,10 +120,8 @@ public partial class ProductsPage : ContentPage
                 url += $"&keyword={Uri.EscapeDataString(_searchKeyword)}";
             }
             var response = await _httpClient.GetFromJsonAsync<ProductResponse>(url);
-            if (response?.Data != null)
+            if (response?.Data != null && version == _listVersion)
             {
-                this.loadingIndicator.IsVisible = false;
-                this.loadingIndicator.IsRunning = false;
                 foreach (var product in response.Data)
                 {
                     var newProduct = new ProductModel(
@@ -152,12 +157,20 @@ public partial class ProductsPage : ContentPage
         }
         catch (Exception ex)
         {
+            // A page that failed is asked for again on the next scroll.
+            if (version == _listVersion && _currentPage > 1) _currentPage--;
             await DisplayAlert("Lỗi", "Không thể tải sản phẩm: " + ex.Message, "OK");
         }
         finally
         {
-            // The flag is cleared even after an error, so a later scroll or search can still load.
-            _isLoading = false;
+            // The flag and the indicator are cleared even after an error, so a later scroll or
+            // search can still load. A load whose list was replaced leaves them to the new load.
+            if (version == _listVersion)
+            {
+                _isLoading = false;
+                this.loadingIndicator.IsVisible = false;
+                this.loadingIndicator.IsRunning = false;
+            }
         }
     }
     private async void cvProducts_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -71,8 +71,8 @@ public static class ShopServer
             }).ToList(),
         });
 
-        // The cart page names the line by its own id; the product pages name the product
-        // (products list: product_id, product detail: productId).
+        // The cart page names the line by its own id; the product pages name the product by
+        // product_id.
         auth.MapPost("/cart/update", async (HttpContext ctx) =>
         {
             var user = Me(ctx);
@@ -86,7 +86,7 @@ public static class ShopServer
                 if (line is null) return Error(404, "Không tìm thấy sản phẩm trong giỏ hàng.");
                 productId = line.ProductId;
             }
-            else if ((Int(body, "product_id") ?? Int(body, "productId")) is int pid)
+            else if (Int(body, "product_id") is int pid)
             {
                 if (!store.Products.Any(p => p.Id == pid)) return Error(404, "Không tìm thấy sản phẩm.");
                 productId = pid;
@@ -170,6 +170,7 @@ public static class ShopServer
         {
             var order = Me(ctx).Orders.FirstOrDefault(o => o.InvoiceId == invoiceId);
             if (order is null) return Error(404, "Không tìm thấy đơn hàng.");
+            if (order.Status is "completed" or "cancelled") return Error(422, "Đơn hàng này không thể huỷ.");
             order.Status = "cancelled";
             return Results.Ok(new { success = true, invoiceId, status = order.Status });
         });

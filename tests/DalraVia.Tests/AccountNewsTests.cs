@@ -1,3 +1,5 @@
+using DalraVia.Components;
+using DalraVia.Controls;
 using DalraVia.Models;
 using DalraVia.Pages;
 
@@ -60,6 +62,21 @@ public class AccountNewsTests
         Assert.Contains("[mở] tel:0901234567", app.Log);
 
         Assert.DoesNotContain("Zalo", app.Tap("<hỗ trợ>"));
+
+        // Moved and then taken off its page, the button stops pulsing; put back, it pulses again.
+        var layout = app.Phone.Ui.Invoke(() => (Layout)((ContentPage)app.Phone.CurrentPage).Content);
+        var button = app.Phone.Ui.Invoke(() => layout.Children.OfType<SupportButtonView>().Single());
+        var icon = app.Phone.Ui.Invoke(() => button.FindByName<View>("IconSupportAgent"));
+        double Scale() => app.Phone.Ui.Invoke(() => icon.Scale);
+        app.Phone.Ui.Invoke(() => { layout.Remove(button); layout.Add(button); layout.Remove(button); });
+        await Task.Delay(1800);
+        var resting = Scale();
+        await Task.Delay(300);
+        Assert.Equal(resting, Scale());
+        app.Phone.Ui.Invoke(() => layout.Add(button));
+        await Task.Delay(600);
+        Assert.True(Scale() > 1.08, $"scale {Scale()}");
+
         Assert.Contains("<hỗ trợ>", app.Do("tab Cart"));
     }
 
@@ -97,9 +114,18 @@ public class AccountNewsTests
     {
         await using var app = await AppSession.Start();
 
-        app.Open(() => new NewsDetailPage(Article(null)));
+        var page = app.Open(() => new NewsDetailPage(Article(null)));
 
         Assert.DoesNotContain("<ảnh", app.Screen);
         Assert.Contains("▬", app.Screen);
+
+        // Taken off the page, the skeleton's shimmer stops after its sweep.
+        var skeleton = app.Phone.Ui.Invoke(() => ((Layout)page.FindByName<WebView>("HtmlViewer").Parent.Parent).Children.OfType<SkeletonImage>().Single());
+        var shimmer = app.Phone.Ui.Invoke(() => skeleton.FindByName<View>("ShimmerEffect"));
+        app.Phone.Ui.Invoke(() => ((Layout)skeleton.Parent).Remove(skeleton));
+        await Task.Delay(1500);
+        var x = app.Phone.Ui.Invoke(() => shimmer.TranslationX);
+        await Task.Delay(300);
+        Assert.Equal(x, app.Phone.Ui.Invoke(() => shimmer.TranslationX));
     }
 }

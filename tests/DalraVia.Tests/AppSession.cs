@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Phone;
 using ShopApi;
 
@@ -44,8 +45,15 @@ public sealed class AppSession : IAsyncDisposable
     public static async Task<AppSession> Start(string? token = Token, string input = "")
     {
         var api = ShopServer.Build(0);
+        AppSession? session = null;
+        api.Use(async (context, next) =>
+        {
+            if (session?.Slow(context.Request) == true)
+                await Task.Delay(300);
+            await next();
+        });
         await api.StartAsync();
-        return new AppSession(api, token, input);
+        return session = new AppSession(api, token, input);
     }
 
     public string Do(string command) => Screen = Phone.Run(command);
@@ -81,6 +89,16 @@ public sealed class AppSession : IAsyncDisposable
         Do("");
         return page;
     }
+
+    /// <summary>Which requests the API stand-in answers only after a pause, as over a slow network.</summary>
+    public Func<HttpRequest, bool> Slow { get; set; } = _ => false;
+
+    /// <summary>Cuts the phone off from the API, or puts it back: its requests then fail to connect.</summary>
+    public void Online(bool online) =>
+        Environment.SetEnvironmentVariable("API_BASE_URL", online ? ShopServer.Address(_api) : "http://localhost:1");
+
+    /// <summary>Whether the current page's loading indicator shows.</summary>
+    public bool Loading => Phone.Ui.Invoke(() => Phone.CurrentPage.FindByName<ActivityIndicator>("loadingIndicator").IsVisible);
 
     /// <summary>How many times the app sent this request, e.g. "POST /api/cart/update".</summary>
     public int Sent(string request) => Phone.Requests.Count(r => r == request);

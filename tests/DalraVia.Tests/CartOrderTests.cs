@@ -44,6 +44,13 @@ public class CartOrderTests
         await using var app = await AppSession.Start();
         app.Do("tab Cart");
 
+        app.Online(false);
+        app.Tap("(❌)");
+        Assert.Contains("[Lỗi] Không thể xoá sản phẩm: ", app.Log);
+        Assert.Contains("Canxi Nano D3", app.Screen);
+        Assert.False(app.Loading);
+
+        app.Online(true);
         app.Tap("(❌)");
 
         Assert.DoesNotContain("Canxi Nano D3", app.Screen);
@@ -107,6 +114,13 @@ public class CartOrderTests
         Assert.DoesNotContain("HD1006", app.Screen);
 
         app.Tap("(Tất cả)");
+        app.Slow = request => request.Query["page"] == "2";
+        app.Do($"more {app.N("≡")}; tap {app.N("(Đã huỷ)")}");
+        app.Slow = _ => false;
+        Assert.Contains("HD1002", app.Screen);
+        Assert.DoesNotContain("HD1001", app.Screen);
+
+        app.Tap("(Tất cả)");
         app.Do($"more {app.N("≡")}");
         Assert.Contains("HD1001", app.Screen);
     }
@@ -121,6 +135,12 @@ public class CartOrderTests
 
         Assert.Contains("cancelled", app.Screen[app.Screen.IndexOf("HD1005")..]);
         Assert.Equal("cancelled", (await app.Get("/api/orders/5")).GetProperty("orderInfo").GetProperty("status").GetString());
+
+        app.Tap("(Huỷ đơn)", "HD1006");
+        Assert.Contains("[Lỗi] Không thể huỷ đơn hàng (OK)", app.Log);
+        app.Online(false);
+        app.Tap("(Huỷ đơn)", "HD1004");
+        Assert.Contains("[Lỗi] Không thể huỷ đơn hàng: ", app.Log);
     }
 
     [Fact]
@@ -165,12 +185,16 @@ public class CartOrderTests
     }
 
     [Fact]
-    public async Task CheckoutWithAnEmptyCartFails()
+    public async Task CheckoutWithAnEmptyCartOrWithoutTheNetworkFails()
     {
         await using var app = await AppSession.Start();
-        await app.Post("/api/cart/remove", new { id = 1001 });
         app.Do("tab Cart");
+        app.Online(false);
+        app.Tap("[Đặt hàng]");
+        Assert.Contains("[Lỗi] Lỗi kết nối: ", app.Log);
+        app.Online(true);
 
+        await app.Post("/api/cart/remove", new { id = 1001 });
         app.Tap("[Đặt hàng]");
 
         Assert.Contains("[Lỗi] Đặt hàng thất bại. Vui lòng thử lại!", app.Log);

@@ -36,6 +36,10 @@ public class ProductTests
         Assert.DoesNotContain("Hapacol", app.Screen);
 
         Assert.Contains("Hapacol", app.Do("type 1"));
+
+        app.Do("more 2; search 1");
+        Assert.Contains("Hapacol", app.Screen);
+        Assert.DoesNotContain("Canxi Nano D3", app.Screen);
     }
 
     [Fact]
