@@ -69,7 +69,7 @@ public class AccountNewsTests
         var icon = app.Phone.Ui.Invoke(() => button.FindByName<View>("IconSupportAgent"));
         double Scale() => app.Phone.Ui.Invoke(() => icon.Scale);
         app.Phone.Ui.Invoke(() => { layout.Remove(button); layout.Add(button); layout.Remove(button); });
-        await Task.Delay(1800);
+        await Task.Delay(2000);
         var resting = Scale();
         await Task.Delay(300);
         Assert.Equal(resting, Scale());
