@@ -1,44 +1,6 @@
 namespace DalraVia.Components
 {
-	using global::System;
-	using global::System.Collections;
-	using global::System.Collections.Generic;
-	using global::System.Diagnostics;
-	using global::System.Diagnostics.CodeAnalysis;
-	using global::System.Linq;
-	using global::System.Net.Http;
-	using global::System.Net.Http.Json;
-	using global::System.Runtime.CompilerServices;
-	using global::System.Text.Json;
-	using global::System.Threading.Tasks;
-	using global::Microsoft.Maui;
-	using global::Microsoft.Maui.Controls;
-	using global::Microsoft.Maui.Controls.Xaml;
-	using global::Microsoft.Maui.Graphics;
-	using global::Microsoft.Maui.Storage;
-	using global::Microsoft.Maui.Networking;
-	using global::Microsoft.Maui.ApplicationModel;
-	using global::Microsoft.Maui.Dispatching;
-	using global::UraniumUI;
-	using global::UraniumUI.Material.Controls;
-	using global::System.Runtime.InteropServices.JavaScript;
-	using global::Microsoft.Extensions.DependencyInjection;
-	using global::Microsoft.Maui.Layouts;
-	using global::Microsoft.Maui.Media;
-	using global::MPowerKit.TabView;
-	using global::Microsoft.Maui.Platform;
-	using global::UraniumUI.Icons.MaterialSymbols;
-	using global::System.Linq.Expressions;
-	using global::System.Collections.ObjectModel;
-	using global::CommunityToolkit.Mvvm;
-	using global::CommunityToolkit.Mvvm.ComponentModel;
-	using global::CommunityToolkit.Mvvm.DependencyInjection;
-	using global::CommunityToolkit.Mvvm.Input;
-	using global::CommunityToolkit.Mvvm.Messaging;
-	using global::CommunityToolkit.Mvvm.Messaging.Messages;
-	using global::Newtonsoft.Json;
-	using global::Microsoft;
-	public partial class SupportButtonView : global::Microsoft.Maui.Controls.ContentView
+	public partial class SupportButtonView : ContentView
 	{
 		private bool _pulsing;
 
