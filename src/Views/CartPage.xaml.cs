@@ -279,8 +279,7 @@ namespace DalraVia.Views
 
                 if (response.IsSuccessStatusCode)
                 {
-
-                    var result = await response.Content.ReadFromJsonAsync<OrderSubmitResponse>();
+                    await response.Content.ReadFromJsonAsync<OrderSubmitResponse>();
                     await DisplayAlert("Thông báo", "Đặt hàng thành công!", "OK");
                     cvCart.ItemsSource = null;
                     _cartItems.Clear();

@@ -25,7 +25,6 @@ public partial class OrdersPage : ContentPage
 
     private void OnTabClicked(object sender, EventArgs e)
     {
-        var clickedButton = sender as Button;
         var typeStatus = (sender as Button)?.CommandParameter?.ToString();
         // Gọi API để lấy dữ liệu tương ứng với trạng thái đơn hàng
         ResetTabBorders();
@@ -159,10 +158,10 @@ public partial class OrdersPage : ContentPage
     private async void OnCancelOrderClicked(object sender, EventArgs e)
     {
         var button = (Button)sender;
-        var Order = (Order)button.BindingContext;
+        var order = (Order)button.BindingContext;
         try
         {
-            var response = await _httpClient.PostAsJsonAsync($"{AppConfig.ApiUrl}/orders/{Order.InvoiceId}/cancel", new { });
+            var response = await _httpClient.PostAsJsonAsync($"{AppConfig.ApiUrl}/orders/{order.InvoiceId}/cancel", new { });
             if (!response.IsSuccessStatusCode)
             {
                 await DisplayAlert("Lỗi", "Không thể huỷ đơn hàng", "OK");

@@ -180,7 +180,7 @@ public partial class ProductDetailPage : ContentPage
                 if (response.IsSuccessStatusCode)
                 {
                     // Đọc kết quả trả về
-                    var result = await response.Content.ReadFromJsonAsync<object>(); 
+                    await response.Content.ReadFromJsonAsync<object>();
                 }
                 else
                 {

@@ -52,13 +52,6 @@ public partial class ProductsPage : ContentPage
         _debounceTimer.Tick += async (s, args) =>
         {
             _debounceTimer.Stop();
-            if (!string.IsNullOrWhiteSpace(searchBar.Text))
-            {
-                _searchKeyword = searchBar.Text.Trim();
-                ResetAndLoad();
-                return;
-            }
-
             _searchKeyword = searchBar.Text.Trim();
             ResetAndLoad();
         };
