@@ -61,7 +61,7 @@ public partial class ProductDetailPage : ContentPage
         GridAddCart.IsVisible = FrameAddCart.IsVisible = _product.Status != 0;
 
         // Bound before the first load so appended pages appear as they arrive.
-        cvNewProduct.ItemsSource = _similarProducts;
+        cvSimilarProducts.ItemsSource = _similarProducts;
         await LoadRelatedProducts();
     }
 
@@ -112,7 +112,7 @@ public partial class ProductDetailPage : ContentPage
         }
     }
 
-    private async void cvNewProduct_RemainingItemsThresholdReached(object? sender, EventArgs e)
+    private async void cvSimilarProducts_RemainingItemsThresholdReached(object? sender, EventArgs e)
     {
         await LoadRelatedProducts(_currentPage);
     }
@@ -227,13 +227,13 @@ public partial class ProductDetailPage : ContentPage
         }
     }
 
-    private async void cvNewProduct_SelectionChanged(object? sender, SelectionChangedEventArgs e)
+    private async void cvSimilarProducts_SelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
         if (e.CurrentSelection.Count == 0)
             return;
 
         var selectedProduct = e.CurrentSelection.FirstOrDefault() as ProductModel;
-        cvNewProduct.SelectedItem = null;
+        cvSimilarProducts.SelectedItem = null;
 
         if (selectedProduct != null)
         {
